@@ -27,6 +27,17 @@ namespace Microsoft.Tools.WICGrinder
         }
 
         /// <summary>
+        /// Decodes the first frame of a file fully, so the file is closed on return.
+        /// </summary>
+        private static BitmapFrame LoadFirstFrame(string filename)
+        {
+            using (FileStream fileIn = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            {
+                return BitmapDecoder.Create(fileIn, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+            }
+        }
+
+        /// <summary>
         /// Saves the source frame with one encoder to Filename plus the extension, reads it back
         /// and compares the pixel sizes. An encoder that throws gives Incomplete.
         /// </summary>
@@ -43,11 +54,7 @@ namespace Microsoft.Tools.WICGrinder
                     encoder.Save(fileOut);
                 }
 
-                BitmapFrame result;
-                using (FileStream fileIn = new FileStream(outName, FileMode.Open, FileAccess.Read))
-                {
-                    result = BitmapDecoder.Create(fileIn, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                }
+                BitmapFrame result = LoadFirstFrame(outName);
 
                 if (result.PixelWidth == source.PixelWidth && result.PixelHeight == source.PixelHeight)
                 {
@@ -79,10 +86,7 @@ namespace Microsoft.Tools.WICGrinder
             BitmapFrame source;
             try
             {
-                using (FileStream fileIn = new FileStream(Filename, FileMode.Open, FileAccess.Read))
-                {
-                    source = BitmapDecoder.Create(fileIn, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
-                }
+                source = LoadFirstFrame(Filename);
             }
             catch (FileNotFoundException)
             {

@@ -67,7 +67,8 @@ namespace Microsoft.Tools.WICGrinder
         /// <summary>
         /// Runs one decode pass with a single create/cache option pair; optionsString only labels
         /// the log group and window titles. Returns Finished_Inconclusive when the file is missing
-        /// and Incomplete when no decoder can be built, otherwise Finished_Pass.
+        /// and Incomplete when no decoder can be built, otherwise the CODEC info test's status
+        /// (Finished_Pass when it is skipped).
         /// </summary>
         private TestStatus Perform(BitmapCreateOptions bitmapCreateOption, BitmapCacheOption bitmapCacheOption, string optionsString)
         {
@@ -102,6 +103,8 @@ namespace Microsoft.Tools.WICGrinder
                 return TestStatus.Incomplete;
             }
 
+            TestStatus status = TestStatus.Finished_Pass;
+
             //Test 1.
             if (EnumerateMetadata)
             {
@@ -117,7 +120,7 @@ namespace Microsoft.Tools.WICGrinder
             //Test 2. [BitmapDecoder info]
             if (EnumerateCodecInfo)
             {
-                TestDecoderInfo(bitDecoder);
+                status = TestDecoderInfo(bitDecoder);
             }
             else
             {
@@ -215,9 +218,10 @@ namespace Microsoft.Tools.WICGrinder
             }
 
             // Closed only after the frame loop, since with cache options other than OnLoad the
-            // frames may still read from this stream while they are enumerated and displayed.
+            // frames may still read from this stream while they are enumerated and copied for
+            // display.
             fileIn.Close();
-            return TestStatus.Finished_Pass;
+            return status;
         }
 
         /// <summary>
@@ -298,14 +302,15 @@ namespace Microsoft.Tools.WICGrinder
 
         /// <summary>
         /// Opens a separate, non-modal viewer window per bitmap; the call returns at once and does
-        /// not wait for the window to close.
+        /// not wait for the window to close. The window shows a copy decoded now, since it renders
+        /// after Perform has closed the file that a lazily decoded bitmap reads from.
         /// </summary>
         void DisplayBitmap(BitmapSource bitFrame, string name)
         {
             BitmapViewer bitViewer = new BitmapViewer();
 
             bitViewer.Image1.BeginInit();
-            bitViewer.Image1.Source = bitFrame;
+            bitViewer.Image1.Source = new CachedBitmap(bitFrame, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             bitViewer.Image1.EndInit();
 
             bitViewer.Show();

@@ -31,7 +31,7 @@ namespace Microsoft.Tools.WICGrinder
             
             // Check if running in GUI mode or PSH mode. Only relevent for a user
             // who changed the output type to "Windows Application".
-            if ((args.Length >= 1) && (String.Compare(args[0].ToUpper(), "-GUI") == 0))
+            if ((args.Length >= 1) && (String.Compare(args[0].ToUpperInvariant(), "-GUI") == 0))
             {
                 Console.WriteLine("Loading GUI...");
                 frmMDI.Inst.Show();

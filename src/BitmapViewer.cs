@@ -13,7 +13,7 @@ namespace Microsoft.Tools.WICGrinder
         
         public BitmapViewer()
         {
-            this.Width = this.Width = 561;
+            this.Width = 561;
             this.Height = 420;
             newImage = new Image();
             newImage.Name = "newImage";

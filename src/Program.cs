@@ -26,8 +26,6 @@ namespace Microsoft.Tools.WICGrinder
             // executable whatever the launch directory was.
             Directory.CreateDirectory("Scripts");
             Directory.SetCurrentDirectory(Application.StartupPath + "\\Scripts");
-            Directory.SetCurrentDirectory(Application.StartupPath + "\\Scripts");
-            Environment.CurrentDirectory = Application.StartupPath + "\\Scripts";
             
             // Check if running in GUI mode or PSH mode. Only relevent for a user
             // who changed the output type to "Windows Application".

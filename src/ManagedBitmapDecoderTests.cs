@@ -328,9 +328,8 @@ namespace Microsoft.Tools.WICGrinder
             {
                 val = decoder.CodecInfo.GetType().GetProperty(propName).GetValue(decoder.CodecInfo, null);
             }
-            catch (Exception eg)
+            catch (Exception)
             {
-                String msg = eg.Message;
                 testLogger.WriteLine("CodecInfoTest: Failed to get value for '" + propName + "'", MessageType.Warning);
                 return TestStatus.Incomplete;
             }
